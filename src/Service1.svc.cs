@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Collections;
+using System.Configuration;
 using System.Net.Http.Headers;
 using System.Web;
 using JsonDocument = System.Text.Json.JsonDocument;
@@ -21,7 +22,7 @@ namespace Penny_Drop
         #region Method to send request as Penny drop data in JSON format to get the response.
         public PennyDrop_Resp ByUsingJson(PenDropReq req)
         {
-            String url = "https://ind-thomas.hyperverge.co/v1/bankVerification";
+            String url = ConfigurationManager.AppSettings["BankVerificationUrl"];
             string data = string.Empty;
             Stream stream = null;
             object errCode;
@@ -44,7 +45,7 @@ namespace Penny_Drop
 
             Hashtable htIn = new Hashtable();
             htIn.Clear();
-            htIn.Add("@RequestUri", HttpContext.Current.Request.Url.ToString());
+            htIn.Add("@RequestUri", OperationContext.Current.IncomingMessageHeaders.To.ToString());
             htIn.Add("@RequestMessage", data);
             int logId = _objDAL.execute_sprc_with_return("sp_TPA_InsertServiceLog", htIn);
 
@@ -117,7 +118,7 @@ namespace Penny_Drop
         public string GetData(PortalRequestClass req)
         {
 
-            String url = "https://ind-thomas.hyperverge.co/v1/bankVerification";
+            String url = ConfigurationManager.AppSettings["BankVerificationUrl"];
             string appid = "YOUR_APP_ID";
             string appkey = "YOUR_APP_KEY";
             string transActionId = "testingWithSample2";
@@ -165,7 +166,7 @@ namespace Penny_Drop
 
             //Inserting to Logs
             ht.Clear();
-            ht.Add("@RequestUri", HttpContext.Current.Request.Url.ToString());
+            ht.Add("@RequestUri", OperationContext.Current.IncomingMessageHeaders.To.ToString());
             ht.Add("@RequestMessage", str1.ToString());
             int logId = _objDAL.execute_sprc_with_return("sp_TPA_InsertServiceLog", ht);
             #endregion
