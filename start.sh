@@ -19,7 +19,7 @@ mkdir -p logs
 nginx -p "$root" -c nginx.conf -s stop 2>/dev/null || true
 pkill -f 'fastcgi-mono-server4|BankApi' || true
 sleep 1
-MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 > logs/fastcgi.log 2>&1 &
+nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 > logs/fastcgi.log 2>&1 &
 nohup dotnet run --no-build --project stubs/BankApi --urls http://127.0.0.1:5005 > logs/bankapi.log 2>&1 &
 nginx -p "$root" -c nginx.conf
 
