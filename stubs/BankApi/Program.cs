@@ -24,9 +24,10 @@ app.MapPost("/v1/bankVerification", async (HttpRequest request) =>
 
     var body = await JsonSerializer.DeserializeAsync<JsonElement>(request.Body);
     string? Field(string name) => body.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
+    var (number, ifsc) = (Field("bankAccountNumber"), Field("ifsc"));
     var account = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "accounts.csv")).Skip(1)
         .Select(line => line.Split(','))
-        .FirstOrDefault(fields => fields[0] == Field("bankAccountNumber") && fields[1] == Field("ifsc"));
+        .FirstOrDefault(fields => fields[0] == number && fields[1] == ifsc);
     if (account == null)
         return Failure(422, "account not found");
     return Results.Json(new { status = "success", statusCode = 200,
