@@ -67,6 +67,12 @@ namespace Penny_Drop
             var responseText = string.Empty;
             errCode = null;
             bool respStatus = request.callApi(url, data, ref responseText, transId);
+            if (!respStatus && !responseText.TrimStart().StartsWith("{"))
+            {
+                //plain error text when no reply came: answered as the failure that callApi gives for a null response
+                responseText = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(
+                    new RespErrorClass() { status = "Failure", statusCode = "505", error = responseText });
+            }
             JsonDocument doc = JsonDocument.Parse(responseText);
             JsonElement root = doc.RootElement;
 
@@ -102,6 +108,7 @@ namespace Penny_Drop
                                 "\"nameMatch\": " +
                                 "{\"match\": false}}}";
             }
+            doc.Dispose();
 
             htIn.Clear();
             htIn.Add("@Id", logId);
@@ -142,9 +149,9 @@ namespace Penny_Drop
             string base64String = req.ByteArray;
 
             string filename = "ByteArrayStorage.txt";
-            string BaseDir = AppDomain.CurrentDomain.BaseDirectory;
+            string BaseDir = Path.GetTempPath();
             string response = string.Empty;
-            string fullPath = Path.Combine(BaseDir, filename);
+            string fullPath = Path.Combine(BaseDir, Guid.NewGuid().ToString() + "_" + filename);
 
             byte[] imageBytes = Convert.FromBase64String(base64String);
             string byteAsString = string.Empty;
@@ -186,13 +193,13 @@ namespace Penny_Drop
 
                 //Second Part
                 //Hyperverge image will contain Image file
-                using (FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
+                using (FileStream stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose))
                 {
                     var content = new StreamContent(stream);
                     content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
                     {
                         Name = "cheque",
-                        FileName = Path.GetFileName(fullPath)
+                        FileName = filename
                     };
 
                     formData.Add(content);

@@ -1,4 +1,6 @@
 // Calls the service that test.sh started, over HTTP as a client would, and reads the log it wrote.
+using System.Diagnostics;
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -64,12 +66,17 @@ public class ServiceTests
         Assert.Null(request["ByteArray"]);
         Assert.True(Guid.TryParse((string?)request["transactionId"], out _));
         Assert.True(JsonNode.DeepEquals(api, logged));
+
+        // The cheque is not kept after the upload, neither in the app's folder nor in the temporary one.
+        Assert.NotEqual(HttpStatusCode.OK, (await client.GetAsync("/ByteArrayStorage.txt")).StatusCode);
+        Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*ByteArrayStorage.txt"));
     }
 
     [Fact]
     public async Task BankVerification_of_an_unknown_account_fails_with_the_API_status()
     {
-        var reply = await Verify("Asha Verma", "1111111111", "TEST0000001");
+        var transactionId = Guid.NewGuid().ToString();
+        var reply = await Verify("Asha Verma", "1111111111", "TEST0000001", transactionId);
 
         Assert.Equal("failure", (string?)reply["status"]);
         Assert.Equal(422, (int?)reply["statusCode"]);
@@ -77,6 +84,38 @@ public class ServiceTests
         Assert.Equal("", (string?)account["accountName"]);
         Assert.False((bool?)account["bankTxnStatus"]);
         Assert.False((bool?)reply["result"]!["nameMatch"]!["match"]);
+        Assert.True(JsonNode.DeepEquals(reply, Log(transactionId).response));
+    }
+
+    [Fact]
+    public async Task BankVerification_fails_with_505_when_the_API_does_not_answer()
+    {
+        Process.Start("pkill", "-f BankApi")!.WaitForExit();
+        while (await Answers("http://127.0.0.1:5005/"))
+            await Task.Delay(100);
+        try
+        {
+            var transactionId = Guid.NewGuid().ToString();
+            var reply = await Verify("Asha Verma", "1234567890", "TEST0000001", transactionId);
+
+            Assert.Equal("failure", (string?)reply["status"]);
+            Assert.Equal(505, (int?)reply["statusCode"]);
+            Assert.True(JsonNode.DeepEquals(reply, Log(transactionId).response));
+        }
+        finally
+        {
+            // Starts the API stand-in again as start.sh does.
+            var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+            Process.Start(new ProcessStartInfo("bash", "-c \"nohup dotnet run --no-build --project stubs/BankApi --urls http://127.0.0.1:5005 > logs/bankapi.log 2>&1 < /dev/null &\"") { WorkingDirectory = root })!.WaitForExit();
+            for (var i = 0; i < 120 && !await Answers("http://127.0.0.1:5005/"); i++)
+                await Task.Delay(500);
+        }
+    }
+
+    static async Task<bool> Answers(string url)
+    {
+        try { await client.GetAsync(url); return true; }
+        catch (HttpRequestException) { return false; }
     }
 
     [Fact]
