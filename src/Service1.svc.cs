@@ -69,7 +69,7 @@ namespace Penny_Drop
             bool respStatus = request.callApi(url, data, ref responseText, transId);
             if (!respStatus && !responseText.TrimStart().StartsWith("{"))
             {
-                //plain error text when no reply came: answered as the failure that callApi gives for a null response
+                //plain error text (no reply, or an exception's message): answered as the failure that callApi gives for a null response
                 responseText = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(
                     new RespErrorClass() { status = "Failure", statusCode = "505", error = responseText });
             }
