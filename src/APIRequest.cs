@@ -15,11 +15,11 @@ namespace Penny_Drop
     class APIRequest
     {
         /// <summary>
-        /// Posts requestXML as a JSON body and always sets responseXML before returning. True means
-        /// a success status and its body were read. False means responseXML holds an error body, a
+        /// Posts requestJson as a JSON body and always sets responseJson before returning. True means
+        /// a success status and its body were read. False means responseJson holds an error body, a
         /// JSON error object or plain error text.
         /// </summary>
-        public bool callApi(string url, string requestXML, ref string responseXML, string tranId)
+        public bool callApi(string url, string requestJson, ref string responseJson, string tranId)
         {
             // This setting is process-wide, so every later connection in the process is limited to
             // TLS 1.2.
@@ -33,7 +33,7 @@ namespace Penny_Drop
                 httpWReq.Headers.Add("appKey", "YOUR_APP_KEY");
                 httpWReq.Headers.Add("transactionId", tranId);
                 httpWReq.ContentType = "application/json";
-                byte[] data1 = Encoding.UTF8.GetBytes(requestXML);
+                byte[] data1 = Encoding.UTF8.GetBytes(requestJson);
                 // The length is the UTF-8 byte count, not the character count. For example, "é" is
                 // one character but two bytes. It must be set before GetRequestStream.
                 httpWReq.ContentLength = data1.Length;
@@ -51,13 +51,12 @@ namespace Penny_Drop
                         res_error.status = "Failure";
                         res_error.statusCode = "505";
                         res_error.error = "Received null response from underlying service";
-                        responseXML = json.Serialize(res_error);
+                        responseJson = json.Serialize(res_error);
                         return false;
                     }
-                    Int32 intstatuscode = (Int32)httpWRes.StatusCode;
                     using (var reader = new StreamReader(httpWRes.GetResponseStream(), Encoding.UTF8))
                     {
-                        responseXML = reader.ReadToEnd();  //get response
+                        responseJson = reader.ReadToEnd();  //get response
                     }
                     // GetResponse throws WebException on 4xx and 5xx statuses, so only success
                     // replies reach this point.
@@ -73,11 +72,11 @@ namespace Penny_Drop
                     if (errorResponse != null)
                     {
                         using (var reader = new StreamReader(errorResponse.GetResponseStream()))
-                            responseXML = reader.ReadToEnd();
+                            responseJson = reader.ReadToEnd();
                     }
                     else
                     {
-                        responseXML = "WebException: No response from the server.";
+                        responseJson = "WebException: No response from the server.";
                     }
                 }
                 return false;
@@ -86,7 +85,7 @@ namespace Penny_Drop
             {
                 // The message is plain text, not JSON, so callers must check the return value
                 // before parsing.
-                responseXML = ex.Message;
+                responseJson = ex.Message;
                 return false;
             }
         }
