@@ -24,7 +24,6 @@ namespace Penny_Drop
         {
             String url = ConfigurationManager.AppSettings["BankVerificationUrl"];
             string data = string.Empty;
-            Stream stream = null;
             object errCode;
             APIRequest request = new APIRequest();
             DAL _objDAL = new DAL();
@@ -58,10 +57,8 @@ namespace Penny_Drop
             else
             {
                 //transactionId created if not passed by user
-                Guid g;
-                g = Guid.NewGuid();
-                req.transactionId = g.ToString();
-                transId = req.transactionId.ToString();
+                req.transactionId = Guid.NewGuid().ToString();
+                transId = req.transactionId;
             }
 
             var responseText = string.Empty;
@@ -138,10 +135,8 @@ namespace Penny_Drop
             else
             {
                 //transactionId created if not passed by user
-                Guid g;
-                g = Guid.NewGuid();
-                req.transactionId = g.ToString();
-                transActionId = req.transactionId.ToString();
+                req.transactionId = Guid.NewGuid().ToString();
+                transActionId = req.transactionId;
             }
 
 
@@ -154,7 +149,6 @@ namespace Penny_Drop
             string fullPath = Path.Combine(BaseDir, Guid.NewGuid().ToString() + "_" + filename);
 
             byte[] imageBytes = Convert.FromBase64String(base64String);
-            string byteAsString = string.Empty;
 
             File.WriteAllBytes(fullPath, imageBytes);
             Hashtable ht = new Hashtable();
@@ -174,7 +168,7 @@ namespace Penny_Drop
             //Inserting to Logs
             ht.Clear();
             ht.Add("@RequestUri", OperationContext.Current.IncomingMessageHeaders.To.ToString());
-            ht.Add("@RequestMessage", str1.ToString());
+            ht.Add("@RequestMessage", str1);
             int logId = _objDAL.execute_sprc_with_return("sp_TPA_InsertServiceLog", ht);
             #endregion
 
@@ -210,7 +204,7 @@ namespace Penny_Drop
                     if (responseTask.Result.Equals(null) || responseTask.Result.Equals(""))
                     {
                         response = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(
-                            new RespErrorClass() { status = "Failure", statusCode = "505", error = "Received null response from underlying service" }).ToString();
+                            new RespErrorClass() { status = "Failure", statusCode = "505", error = "Received null response from underlying service" });
                     }
                     else
                     {
