@@ -125,18 +125,18 @@ namespace Penny_Drop
             String url = ConfigurationManager.AppSettings["BankVerificationUrl"];
             string appid = "YOUR_APP_ID";
             string appkey = "YOUR_APP_KEY";
-            string transActionId = "testingWithSample2";
+            string transId = "testingWithSample2";
 
             if (!string.IsNullOrEmpty(req.transactionId))
             {
                 //transactionId passed by user
-                transActionId = req.transactionId;
+                transId = req.transactionId;
             }
             else
             {
                 //transactionId created if not passed by user
                 req.transactionId = Guid.NewGuid().ToString();
-                transActionId = req.transactionId;
+                transId = req.transactionId;
             }
 
 
@@ -160,15 +160,15 @@ namespace Penny_Drop
             PortalRequestClass portalReq = new PortalRequestClass();
             portalReq.Name = req.Name;
             portalReq.ByteArray = null;
-            portalReq.transactionId = transActionId;
+            portalReq.transactionId = transId;
 
             //Serialize to insert in log
-            string str1 = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(portalReq);
+            string requestForLog = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(portalReq);
 
             //Inserting to Logs
             ht.Clear();
             ht.Add("@RequestUri", OperationContext.Current.IncomingMessageHeaders.To.ToString());
-            ht.Add("@RequestMessage", str1);
+            ht.Add("@RequestMessage", requestForLog);
             int logId = _objDAL.execute_sprc_with_return("sp_TPA_InsertServiceLog", ht);
             #endregion
 
@@ -181,7 +181,7 @@ namespace Penny_Drop
                 //Hyperverge content will contain : Id & Name Type
                 client.DefaultRequestHeaders.Add("appid", appid);
                 client.DefaultRequestHeaders.Add("appkey", appkey);
-                client.DefaultRequestHeaders.Add("transactionId", transActionId);
+                client.DefaultRequestHeaders.Add("transactionId", transId);
                 formData.Add(new StringContent(name), "name");
                 #endregion
 
